@@ -1,0 +1,11 @@
+using System;
+
+namespace VallaBex.Commands
+{
+    public interface ICommand
+    {
+        void Execute();
+        void Undo();
+        String Description { get; }
+    }
+}
