@@ -1,0 +1,12 @@
+using TordalorAppDeployInfrastructure;
+
+namespace UpdateCheckModule
+{
+    public interface IUpdateCheckProgressView : IView
+    {
+    }
+
+    public interface IUpdateCheckProgressViewModel : IViewModel
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using TordalorAppDeployInfrastructure;
+
+namespace UpdateModule
+{
+    public interface IUpdateProgressView : IView
+    {
+    }
+
+    public interface IUpdateProgressViewModel : IViewModel
+    {
+    }
+}

@@ -1,0 +1,47 @@
+// Stand-in for Prism 4's Microsoft.Practices.Prism.Events (no registry serves Prism): only the
+// members this program calls. Subscribers run on the publisher's thread.
+using System;
+using System.Collections.Generic;
+
+namespace Microsoft.Practices.Prism.Events
+{
+    public interface IEventAggregator
+    {
+        TEventType GetEvent<TEventType>() where TEventType : new();
+    }
+
+    public class EventAggregator : IEventAggregator
+    {
+        private readonly Dictionary<Type, object> _events = new Dictionary<Type, object>();
+
+        public TEventType GetEvent<TEventType>() where TEventType : new()
+        {
+            lock (_events)
+            {
+                if (!_events.TryGetValue(typeof(TEventType), out var e))
+                    _events[typeof(TEventType)] = e = new TEventType();
+                return (TEventType)e;
+            }
+        }
+    }
+
+    public class CompositePresentationEvent<TPayload>
+    {
+        private readonly List<Action<TPayload>> _subscribers = new List<Action<TPayload>>();
+
+        public void Subscribe(Action<TPayload> action)
+        {
+            lock (_subscribers)
+                _subscribers.Add(action);
+        }
+
+        public void Publish(TPayload payload)
+        {
+            Action<TPayload>[] subscribers;
+            lock (_subscribers)
+                subscribers = _subscribers.ToArray();
+            foreach (var subscriber in subscribers)
+                subscriber(payload);
+        }
+    }
+}
