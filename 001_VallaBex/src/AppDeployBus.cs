@@ -131,8 +131,8 @@ namespace VallaBex
                         {
                             var dirName = Path.GetDirectoryName(fileName);
                             dirName = dirName.Substring(downloadDir.Length);
-                            dirName = dirName.TrimStart(new char[1] { '\\' });
-                            var dirSplit = dirName.Split(new char[1] { '\\' });
+                            dirName = dirName.TrimStart(new char[1] { Path.DirectorySeparatorChar });
+                            var dirSplit = dirName.Split(new char[1] { Path.DirectorySeparatorChar });
                             var tmp = downloadDir;
                             foreach (var t in dirSplit)
                             {
