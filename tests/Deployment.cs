@@ -6,8 +6,9 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using TordalorAppDeploy;
+using TordalorAppDeployInterfaces;
 using TordalorAppDeployModels;
-using VallaBex;
+using Unity;
 using Xunit;
 
 namespace AppDeploy.Tests
@@ -39,19 +40,28 @@ namespace AppDeploy.Tests
         public string Applications => Path.Combine(Root, "Applications");
         public string Direct => Path.Combine(Root, "direct");
 
-        public ApplicationConfiguration Configuration =>
-            new AppConfigurationRepository(new AppDeployConfigurationRepository(SettingsFile)).GetConfiguration(ApplicationId);
-
-        public AppDeployBus CreateBus(params string[] args)
+        public ApplicationConfiguration Configuration
         {
-            var settings = new AppDeployConfigurationRepository(SettingsFile);
-            return new AppDeployBus(new TordalorAppDeployService.TordalorAppDeployService(settings), new AppConfigurationRepository(settings),
-                new LogService(Path.Combine(Root, "install.log")), new CertificateManager(), new CommandLineService(args), settings,
-                new LogService(Path.Combine(Root, "appdeploy.log")));
+            get => Configurations.GetConfiguration(ApplicationId);
+            set => Configurations.UpdateConfiguration(value);
+        }
+
+        /// <summary>The program's own container (Bootstrapper) for this folder.</summary>
+        public IUnityContainer CreateContainer(params string[] args)
+        {
+            var container = Bootstrapper.CreateContainer(args, SettingsFile, Root, view => { });
+            // UpdateModule.Initialize makes this registration beside that of its WPF view, which Mono cannot load.
+            container.RegisterType<IAppDeployService, TordalorAppDeployService.TordalorAppDeployService>();
+            return container;
+        }
+
+        public IAppDeployBus CreateBus(params string[] args)
+        {
+            return CreateContainer(args).Resolve<IAppDeployBus>();
         }
 
         /// <summary>A bus for the registered application that has read its configuration and checked for an update.</summary>
-        public async Task<AppDeployBus> CheckedBus()
+        public async Task<IAppDeployBus> CheckedBus()
         {
             var bus = CreateBus(ApplicationId, Certificate);
             bus.GetConfiguration();
@@ -90,6 +100,8 @@ namespace AppDeploy.Tests
         {
             Directory.Delete(Root, true);
         }
+
+        private AppConfigurationRepository Configurations => new AppConfigurationRepository(new AppDeployConfigurationRepository(SettingsFile));
 
         private static void Write<T>(string fileName, T value)
         {
