@@ -51,14 +51,15 @@ namespace AppDeploy.Tests
         }
 
         [Theory]
-        [InlineData("0.0.0.0", "", "Downloading manifest complete")]
-        [InlineData(null, "", "Downloading manifest failed")]
-        [InlineData("1.0.0.0", "/IgnoreUpdate", "Reading configuration")]
-        public void CheckScreenLaunchesTheCurrentEntryPoint(string version, string option, string status)
+        [InlineData("0.0.0.0", "", "Downloading manifest complete", null)]
+        [InlineData(null, "", "Downloading manifest failed", null)]
+        [InlineData("1.0.0.0", "/IgnoreUpdate", "Reading configuration", null)]
+        public void CheckScreenLaunchesTheCurrentEntryPoint(string version, string option, string status, string unwritableEntry)
         {
             if (version != null)
                 _deployment.Publish(new DeploymentManifest { Version = version });
             var container = _deployment.CreateContainer(Deployment.ApplicationId, Deployment.Certificate, option);
+            FailInstallLogAt(container, unwritableEntry);
             var launched = Next<LaunchAppEvent, string>(container);
 
             var screen = CheckScreen(container);
@@ -107,12 +108,17 @@ namespace AppDeploy.Tests
             Assert.Equal(Path.Combine(_deployment.Applications, Deployment.ApplicationId, "1.0.0.0", "app.exe"), Within(launched));
         }
 
-        [Fact]
-        public void UpdateScreenRollsBackAFailedDownloadAndOffersTheLog()
+        /// <summary>A failed download or install, also when its task faults because the install log cannot take its error.</summary>
+        [Theory]
+        [InlineData("app.exe", null)]
+        [InlineData("missing.exe", "Unable to locate entry point.")]
+        public void UpdateScreenRollsBackAFailedUpdateAndOffersTheLog(string entryPoint, string unwritableEntry)
         {
-            _deployment.Publish(new DeploymentManifest { Version = "1.0.0.0", EntryPoint = "app.exe" }, ("", "app.exe"));
-            File.WriteAllText(Path.Combine(_deployment.Direct, "app.exe"), "tampered");
+            _deployment.Publish(new DeploymentManifest { Version = "1.0.0.0", EntryPoint = entryPoint }, ("", "app.exe"));
+            if (entryPoint == "app.exe")
+                File.WriteAllText(Path.Combine(_deployment.Direct, "app.exe"), "tampered");
             var container = _deployment.CreateContainer(Deployment.ApplicationId, Deployment.Certificate);
+            FailInstallLogAt(container, unwritableEntry);
             OfferedUpdate(container);
             var logOffered = new TaskCompletionSource<bool>();
 
@@ -123,6 +129,33 @@ namespace AppDeploy.Tests
             Assert.Equal("Update failed trying to restore previous version", screen.Title);
             Assert.True(screen.ViewLogCommand.CanExecute(null));
             Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(_deployment.Applications, Deployment.ApplicationId)));
+        }
+
+        /// <summary>Gives the bus an install log that cannot be written when the entry comes, as when another process holds the file.</summary>
+        private static void FailInstallLogAt(IUnityContainer container, string entry)
+        {
+            if (entry != null)
+                container.RegisterInstance<IInstallLogService>(new UnwritableInstallLog(entry));
+        }
+
+        private sealed class UnwritableInstallLog : IInstallLogService
+        {
+            private readonly string _entry;
+
+            public UnwritableInstallLog(string entry)
+            {
+                _entry = entry;
+            }
+
+            public void WriteEntry(string message, bool newLog = false)
+            {
+                if (message == _entry)
+                    throw new IOException("The install log is in use by another process.");
+            }
+
+            public void DisplayLog()
+            {
+            }
         }
 
         private static UpdateCheckProgressViewModel CheckScreen(IUnityContainer container)

@@ -97,9 +97,9 @@ namespace UpdateModule
                         ProgressPercentage = e1.Percentage;
                     }).ContinueWith(r1 =>
                     {
-                        // Same bool-result check as the download; a false value triggers the same
-                        // rollback sequence.
-                        if (!r1.Result.Result)
+                        // Same check as the download; a false result or a faulted task triggers the
+                        // same rollback sequence.
+                        if (r1.IsFaulted || !r1.Result.Result)
                         {
                             Title = UpdateProgressStrings.UpdateFailed;
                             Status = UpdateProgressStrings.ErrorOccured +"...";
