@@ -111,6 +111,7 @@ namespace AppDeploy.Tests
         /// <summary>A failed download or install, also when its task faults because the install log cannot take its error.</summary>
         [Theory]
         [InlineData("app.exe", null)]
+        [InlineData("app.exe", "Invalid digest for file [app.exe].")]
         [InlineData("missing.exe", "Unable to locate entry point.")]
         public void UpdateScreenRollsBackAFailedUpdateAndOffersTheLog(string entryPoint, string unwritableEntry)
         {

@@ -58,9 +58,9 @@ namespace UpdateModule
 
             }).ContinueWith(r => {
 
-                // r.Result.Result is the bool the download task returned; if the task faulted,
-                // reading it throws inside this continuation instead of taking the rollback path.
-                if(!r.Result.Result) {
+                // r.Result.Result is the bool the download task returned; a faulted task takes the
+                // rollback path too, before its result is read.
+                if(r.IsFaulted || !r.Result.Result) {
                     Title = UpdateProgressStrings.UpdateFailed;
                     Status = UpdateProgressStrings.ErrorOccured + "...";
                     // Shows a full bar during the failure message until rollback progress
