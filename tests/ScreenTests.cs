@@ -53,6 +53,7 @@ namespace AppDeploy.Tests
         [Theory]
         [InlineData("0.0.0.0", "", "Downloading manifest complete", null)]
         [InlineData(null, "", "Downloading manifest failed", null)]
+        [InlineData(null, "", "Downloading manifest failed", "Unable to download manifest.")]
         [InlineData("1.0.0.0", "/IgnoreUpdate", "Reading configuration", null)]
         public void CheckScreenLaunchesTheCurrentEntryPoint(string version, string option, string status, string unwritableEntry)
         {

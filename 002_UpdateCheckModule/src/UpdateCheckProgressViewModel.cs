@@ -119,9 +119,9 @@ namespace UpdateCheckModule
                     ProgressPercentage = e.Percentage;
                 }).ContinueWith((r) =>
                 {
-                    bool isLatestVersion = r.Result.Result;
-                    // A false result is reported as a failed manifest download, and the current
-                    // entry point is launched anyway.
+                    bool isLatestVersion = !r.IsFaulted && r.Result.Result;
+                    // A false result or a faulted check is reported as a failed manifest download,
+                    // and the current entry point is launched anyway.
                     if (!isLatestVersion)
                     {
                         Status = UpdateCheckProgressStrings.DownloadingManifestFailed;
