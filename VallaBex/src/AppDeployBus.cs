@@ -131,16 +131,16 @@ namespace VallaBex
                         {
                             var dirName = Path.GetDirectoryName(fileName);
                             dirName = dirName.Substring(downloadDir.Length);
-                            dirName = dirName.TrimStart(new char[1] { Path.DirectorySeparatorChar });
-                            var dirSplit = dirName.Split(new char[1] { Path.DirectorySeparatorChar });
-                            var tmp = downloadDir;
-                            foreach (var t in dirSplit)
+                            dirName = dirName.TrimStart(Path.DirectorySeparatorChar);
+                            var dirSplit = dirName.Split(Path.DirectorySeparatorChar);
+                            var directory = downloadDir;
+                            foreach (var part in dirSplit)
                             {
-                                tmp = Path.Combine(tmp, t);
-                                if (!Directory.Exists(tmp))
+                                directory = Path.Combine(directory, part);
+                                if (!Directory.Exists(directory))
                                 {
-                                    _installLogService.WriteEntry($"Creating directory [{tmp}]...");
-                                    var mkDir = new CreateDirectoryCommand(tmp);
+                                    _installLogService.WriteEntry($"Creating directory [{directory}]...");
+                                    var mkDir = new CreateDirectoryCommand(directory);
                                     mkDir.Execute();
                                     cmds.Add(mkDir);
                                 }
@@ -148,16 +148,16 @@ namespace VallaBex
                         }
                     }
 
-                    var p = 100.0 / _context.ApplicationManifest.Files.Count;
-                    var c = 0.0;
+                    var step = 100.0 / _context.ApplicationManifest.Files.Count;
+                    var percentage = 0.0;
 
                     _installLogService.WriteEntry($"Downloading {_context.ApplicationManifest.Files.Count} files...");
                     foreach (var f in _context.ApplicationManifest.Files)
                     {
-                        c = c + p;
+                        percentage = percentage + step;
                         var progress = new DeploymentProgress();
                         progress.Name = f.Name;
-                        progress.Percentage = (int)c;
+                        progress.Percentage = (int)percentage;
                         callback(this, progress);
 
                         byte[] data = null;
@@ -210,35 +210,35 @@ namespace VallaBex
                 {
                     Thread.Sleep(1000);
                     
-                    var p = 100.0 / _context.ApplicationManifest.Files.Count;
-                    var c = 0.0;
+                    var step = 100.0 / _context.ApplicationManifest.Files.Count;
+                    var percentage = 0.0;
 
                     var progress = new DeploymentProgress();
                     progress.Name = _context.DownloadDirectory;
-                    progress.Percentage = (int)c;
+                    progress.Percentage = (int)percentage;
                     callback(this, progress);
 
                     var dirInfo = new DirectoryInfo(_context.DownloadDirectory);
                     var versionDirectory = Path.Combine(dirInfo.Parent.FullName, _context.DeploymentManifest.Version);
-                    var c2 = 0;
-                    var versionDirectory2 = versionDirectory;
-                    while(Directory.Exists(versionDirectory2) && c2 < 999)
+                    var suffix = 0;
+                    var candidateDirectory = versionDirectory;
+                    while(Directory.Exists(candidateDirectory) && suffix < 999)
                     {
-                        _installLogService.WriteEntry($"Directory [{versionDirectory2}] already exists");
-                        versionDirectory2 = $"{versionDirectory}_{c2}";
-                        c2++;
+                        _installLogService.WriteEntry($"Directory [{candidateDirectory}] already exists");
+                        candidateDirectory = $"{versionDirectory}_{suffix}";
+                        suffix++;
                     }
-                    versionDirectory = versionDirectory2;
+                    versionDirectory = candidateDirectory;
                     _installLogService.WriteEntry($"Renaming directory [{_context.DownloadDirectory}] to [{versionDirectory}]");
                     var cmd = new RenameDirectoryCommand(_context.DownloadDirectory, versionDirectory);
                     cmd.Execute();
                     cmds.Add(cmd);
                     _installLogService.WriteEntry($"Renamed directory [{_context.DownloadDirectory}] to [{versionDirectory}]");
 
-                    c = c + p;
+                    percentage = percentage + step;
                     progress = new DeploymentProgress();
                     progress.Name = versionDirectory;
-                    progress.Percentage = (int)c;
+                    progress.Percentage = (int)percentage;
                     callback(this, progress);
 
 
@@ -284,12 +284,12 @@ namespace VallaBex
 
                     var cmds = (_context.State as List<ICommand>).ToArray();
 
-                    var p = (100.0 / cmds.Count());
-                    var c = 0.0;
+                    var step = (100.0 / cmds.Count());
+                    var percentage = 0.0;
 
                     var progress = new DeploymentProgress();
                     progress.Name = $"{cmds.Length} item(s)";
-                    progress.Percentage = (int)c;
+                    progress.Percentage = (int)percentage;
                     callback(this, progress);
 
                     Thread.Sleep(1000);
@@ -300,10 +300,10 @@ namespace VallaBex
                     {
                         var cmd = cmds[i];
 
-                        c = c + p;
+                        percentage = percentage + step;
                         progress = new DeploymentProgress();
                         progress.Name = $"Item {i}";
-                        progress.Percentage = (int)c;
+                        progress.Percentage = (int)percentage;
                         callback(this, progress);
 
                         _installLogService.WriteEntry($"Rolling back item [{cmd.Description}]...");
@@ -316,10 +316,10 @@ namespace VallaBex
 
                     taskResult.Result = true;
                 }
-                catch (Exception e1)
+                catch (Exception e)
                 {
-                    _installLogService.WriteEntry(e1.Message);
-                    taskResult.Error = e1.Message;
+                    _installLogService.WriteEntry(e.Message);
+                    taskResult.Error = e.Message;
                 }
 
                 return taskResult;
@@ -338,7 +338,7 @@ namespace VallaBex
                 ApplicationId = _commandLine.ApplicationId,
                 CurrentVersion = "0.0.0.0",
                 RootDirectory = $"{cfg.InstallationDirectory}\\{_commandLine.ApplicationId}",
-                SigningCertificate = Convert.ToBase64String(System.IO.File.ReadAllBytes(_commandLine.CertificatePath)),
+                SigningCertificate = Convert.ToBase64String(File.ReadAllBytes(_commandLine.CertificatePath)),
                 EntryPoint = "",
                 IsInstalledForAllUsers = true
             };
@@ -349,8 +349,8 @@ namespace VallaBex
         {
             _installLogService.WriteEntry("Get UAC", true);
             WindowsIdentity identity = WindowsIdentity.GetCurrent();
-            WindowsPrincipal pricipal = new WindowsPrincipal(identity);
-            return !pricipal.IsInRole(WindowsBuiltInRole.Administrator);
+            WindowsPrincipal principal = new WindowsPrincipal(identity);
+            return !principal.IsInRole(WindowsBuiltInRole.Administrator);
         }
 
         private static string GetFilePathInside(string baseDirectory, string relativeDirectory, string fileName)
