@@ -119,10 +119,10 @@ namespace UpdateCheckModule
                     ProgressPercentage = e.Percentage;
                 }).ContinueWith((r) =>
                 {
-                    bool isLatestVersion = !r.IsFaulted && r.Result.Result;
+                    bool manifestDownloaded = !r.IsFaulted && r.Result.Result;
                     // A false result or a faulted check is reported as a failed manifest download,
                     // and the current entry point is launched anyway.
-                    if (!isLatestVersion)
+                    if (!manifestDownloaded)
                     {
                         Status = UpdateCheckProgressStrings.DownloadingManifestFailed;
                         ProgressPercentage = 100;
@@ -221,8 +221,7 @@ namespace UpdateCheckModule
             {
                 Icon icon = SystemIcons.Shield;
                 // Int32Rect.Empty takes the whole icon. A new bitmap is created on every read.
-                var source = Imaging.CreateBitmapSourceFromHIcon(icon.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-                return source;
+                return Imaging.CreateBitmapSourceFromHIcon(icon.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
             }
         }
     }
