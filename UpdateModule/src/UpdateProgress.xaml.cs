@@ -9,7 +9,6 @@ namespace UpdateModule
   public partial class UpdateProgress : UserControl, IUpdateProgressView
     {
         public UpdateProgress(IUpdateProgressViewModel viewModel)
-            : base()
         {
             InitializeComponent();
             // Assigning the view model becomes the DataContext, which every binding in the XAML

@@ -1,11 +1,10 @@
-using System;
 using System.IO;
 
 namespace VallaBex.Commands
 {
     public class RenameDirectoryCommand : ICommand
     {
-        private String _src;
+        private string _src;
         private string _dest;
 
         public RenameDirectoryCommand(string src, string dest)
@@ -24,7 +23,6 @@ namespace VallaBex.Commands
         {
             var dirInfo = new DirectoryInfo(_dest);
             dirInfo.MoveTo(_src);
-            return;
         }
 
         public string Description
